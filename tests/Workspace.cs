@@ -19,6 +19,17 @@ namespace DASHConfig.Tests
         public Workspace()
         {
             Directory.CreateDirectory(Dir);
+            string controller = Path.Combine(BaseDir, "TruManageController.xml");
+            if (File.Exists(controller))
+            {
+                File.Copy(controller, PathOf("TruManageController.xml"));
+            }
+        }
+
+        /// <summary>The stand-in controller's store that this workspace's runs use.</summary>
+        public XElement Controller
+        {
+            get { return XElement.Load(PathOf("TruManageController.xml")); }
         }
 
         public string PathOf(string name)
@@ -48,6 +59,7 @@ namespace DASHConfig.Tests
                 RedirectStandardOutput = true,
             };
             psi.EnvironmentVariables["windir"] = Dir;
+            psi.EnvironmentVariables["DASHCONFIG_WMI_STORE"] = PathOf("TruManageController.xml");
             using (Process p = Process.Start(psi))
             {
                 Output = p.StandardOutput.ReadToEnd();

@@ -152,6 +152,8 @@ namespace DASHConfig
                     throw new DASHConfigException(-4, "Test for  WMI provider failed.");
                 }
 
+                int status = 0;
+
                 for (int i = 1; i <= Application.nMaxRetryCounts; i++)
                 {
                     Utility.Trace(string.Format("Provisioning DASH Target. Attempt: {0}/{1}", i, Application.nMaxRetryCounts));
@@ -164,7 +166,7 @@ namespace DASHConfig
                         cfgClass = new WELNELORConfigurator();
                     }
 
-                    if (cfgClass.ConfigureTarget(dtSettingsXML) == 0)
+                    if ((status = cfgClass.ConfigureTarget(dtSettingsXML)) == 0)
                     {
                         Utility.Trace("DASH system was successfully provisioned.");
                         break;
@@ -174,6 +176,13 @@ namespace DASHConfig
                         Utility.Trace("Provisioning of Dash System failed");
                     }
                 }
+
+                if (status != 0)
+                {
+                    throw new DASHConfigException(status, string.Format("Provisioning of Dash System failed after {0} attempts.", Application.nMaxRetryCounts));
+                }
+
+                PostParsingTasks(0, "The last settings file has been successfully applied");
             }
             catch (DASHConfigException e)
             {

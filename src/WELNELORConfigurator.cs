@@ -283,9 +283,9 @@ namespace DASHConfig
                             }
                         }
                     }
-                }
 
-                nADGroupCount++;
+                    nADGroupCount++;
+                }
             }
 
             return nRetVal;

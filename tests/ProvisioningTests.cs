@@ -124,5 +124,48 @@ namespace DASHConfig.Tests
                                                  .Elements("Value").Select(v => byte.Parse(v.Value)));
             }
         }
+    
+        [Fact]
+        public void SuccessfulRunDeletesTheXmlAndWritesASuccessMif()
+        {
+            using (Workspace ws = new Workspace())
+            {
+                string xml = ws.Example();
+
+                Assert.Equal(0, ws.Run("-xf:" + xml, "-dxf", "-mif"));
+                Assert.False(File.Exists(ws.PathOf(xml)));
+                Assert.Contains("VALUE = \"Success\"", File.ReadAllText(ws.PathOf("DASHConfig.mif")));
+            }
+        }
+
+        [Fact]
+        public void ProvisioningThatFailsEveryAttemptEndsAsAFailure()
+        {
+            using (Workspace ws = new Workspace())
+            {
+                XElement controller = ws.Controller;
+                Single(controller, "WELNELOR_OOBManagementHTTPSClientSetting").Remove();
+                controller.Save(ws.PathOf("TruManageController.xml"));
+
+                Assert.NotEqual(0, ws.Run("-xf:" + ws.Example(), "-mif"));
+                Assert.Contains("Attempt: 3/3", ws.Output);
+                Assert.DoesNotContain(Provisioned, ws.Output);
+                Assert.Contains("VALUE = \"Failed\"", File.ReadAllText(ws.PathOf("DASHConfig.mif")));
+            }
+        }
+
+        [Fact]
+        public void GroupWithoutObjectSidIsSkippedAndTheNextGroupIsVerified()
+        {
+            using (Workspace ws = new Workspace())
+            {
+                string xml = ws.Example(t => t.Element("ACTIVEDIRECTORY").Descendants("OBJECTSID").First().Remove());
+
+                Assert.Equal(0, ws.Run("-xf:" + xml));
+                Assert.Contains("Invalid ACTIVEDIRECTORY_GROUP instance is defined", ws.Output);
+                Assert.Contains("S-1-5-21-1004336348-1177238915-682003330-1002",
+                                Instances(ws.Controller, "WELNELOR_ADIdentity").Select(i => Property(i, "SecurityIdentifier")));
+            }
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Xml.Linq;
+using System.Xml.XPath;
 using Xunit;
 
 namespace DASHConfig.Tests
@@ -40,12 +41,24 @@ namespace DASHConfig.Tests
             }
         }
 
-        [Fact]
-        public void FileThatBreaksTheSchemaFailsValidation()
+        [Theory]
+        [InlineData("GLOBAL/ENABLEDASHTARGET", "yes")]
+        [InlineData("ACTIVEDIRECTORY", null)]
+        public void FileThatBreaksTheSchemaFailsValidation(string element, string value)
         {
             using (Workspace ws = new Workspace())
             {
-                string xml = ws.Example(t => t.Element("GLOBAL").Element("ENABLEDASHTARGET").Value = "yes");
+                string xml = ws.Example(t =>
+                {
+                    if (value == null)
+                    {
+                        t.XPathSelectElement(element).Remove();
+                    }
+                    else
+                    {
+                        t.XPathSelectElement(element).Value = value;
+                    }
+                });
 
                 Assert.Equal(ExitReturnCode.XML_VALIDATION_ERROR, ws.Run("-xf:" + xml));
                 Assert.Contains("Input XML Validation failed", ws.Output);

@@ -125,6 +125,25 @@ namespace DASHConfig.Tests
             }
         }
     
+        [Theory]
+        [InlineData("console.cer", "with a client certificate, but HTTP is enabled and not limited to discovery")]
+        [InlineData(null, "without an HTTPS client certificate path, and HTTP is enabled and not limited to discovery")]
+        public void HttpBeyondDiscoveryBesideHttpsIsWarnedAbout(string certificate, string warning)
+        {
+            using (Workspace ws = new Workspace())
+            {
+                File.WriteAllText(ws.PathOf("console.cer"), "certificate");
+                string xml = ws.Example(t =>
+                {
+                    t.Element("GLOBAL").Element("HTTP").Element("LIMITTODISCOVERY").Value = "false";
+                    t.Element("GLOBAL").Element("HTTPS").Add(new XElement("HTTPSCONSOLETOTARGET", new XElement("CERTIFICATEPATH", certificate)));
+                });
+
+                Assert.Equal(0, ws.Run("-xf:" + xml));
+                Assert.Contains("Security warning: HTTPS is enabled " + warning, ws.Output);
+            }
+        }
+
         [Fact]
         public void SuccessfulRunDeletesTheXmlAndWritesASuccessMif()
         {

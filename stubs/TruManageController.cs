@@ -76,8 +76,7 @@ namespace System.Management
                     throw new ArgumentException("Not found: " + associators.Groups[1].Value);
                 }
                 string path = RelativePath(source);
-                found = ns.Elements("Association")
-                    .Where(a => a.Attributes().Any(end => Same(end.Value, path)))
+                found = AssociationsOf(ns, path)
                     .SelectMany(a => a.Attributes().Where(end => !Same(end.Value, path)))
                     .Select(end => Resolve(ns, end.Value))
                     .Where(i => Same((string)i.Attribute("Class"), associators.Groups[2].Value));
@@ -99,7 +98,7 @@ namespace System.Management
         internal static void Delete(ManagementObject obj)
         {
             string path = RelativePath(obj.Instance);
-            obj.Instance.Parent.Elements("Association").Where(a => a.Attributes().Any(end => Same(end.Value, path))).Remove();
+            AssociationsOf(obj.Instance.Parent, path).Remove();
             obj.Instance.Remove();
             Save();
         }
@@ -254,6 +253,12 @@ namespace System.Management
         {
             return embeddedInstance.Elements("PROPERTY.ARRAY").Where(p => (string)p.Attribute("NAME") == name)
                                    .SelectMany(p => p.Descendants("VALUE")).Select(v => v.Value).ToArray();
+        }
+
+        /// <summary>The role memberships that name the instance at this relative path at either end.</summary>
+        private static IEnumerable<XElement> AssociationsOf(XElement ns, string path)
+        {
+            return ns.Elements("Association").Where(a => a.Attributes().Any(end => Same(end.Value, path)));
         }
 
         private static IEnumerable<XElement> Instances(XElement ns, string className)

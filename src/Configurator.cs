@@ -581,6 +581,7 @@ namespace DASHConfig
 					}
 					if (j > 0)
 					{
+						Array.Resize(ref arrOfRolePath, j);
 						traceMsg = string.Format("Assigning Role(s) to the CIM_Account for UserID: {0}", user.USERID);
 						Utility.Trace(traceMsg);
 						string identityName = string.Format("Identity:{0}", constidentityInfoInstance);

@@ -188,15 +188,15 @@ namespace System.Management
         {
             XElement identity = Resolve(ns, Argument(args, "Identity") as string);
             string[] roles = Argument(args, "Roles") as string[];
-            if (identity == null || roles == null || roles.Any(r => r != null && Resolve(ns, r) == null))
+            if (identity == null || roles == null || roles.Any(r => r == null || Resolve(ns, r) == null))
             {
                 return InvalidParameter;
             }
             string member = RelativePath(identity);
             ns.Elements("Association").Where(a => Same((string)a.Attribute("Member"), member)).Remove();
-            ns.Add(roles.Where(r => r != null).Select(r => new XElement("Association",
-                                                                      new XAttribute("Collection", RelativePath(Resolve(ns, r))),
-                                                                      new XAttribute("Member", member))));
+            ns.Add(roles.Select(r => new XElement("Association",
+                                                   new XAttribute("Collection", RelativePath(Resolve(ns, r))),
+                                                   new XAttribute("Member", member))));
             return Done;
         }
 

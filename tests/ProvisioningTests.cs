@@ -93,6 +93,18 @@ namespace DASHConfig.Tests
         }
 
         [Fact]
+        public void UnknownRoleBesideAKnownOneIsLeftOutOfTheAssignment()
+        {
+            using (Workspace ws = new Workspace())
+            {
+                string xml = ws.Example(t => t.Element("USERS").AddFirst(User("auditor", "ReadOnly", "Auditor")));
+
+                Assert.Equal(0, ws.Run("-xf:" + xml));
+                Assert.Equal("ReadOnly 2", Accounts(ws.Controller)["auditor"]);
+            }
+        }
+
+        [Fact]
         public void OnlyTenUsersAreCreated()
         {
             using (Workspace ws = new Workspace())

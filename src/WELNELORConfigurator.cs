@@ -77,7 +77,7 @@ namespace DASHConfig
 
             int nADGroupCount = 0;
 
-            foreach (DASHADGroup adgrp in dtSettingsXML.Target.ADSettings.ADGroups)
+            foreach (DASHADGroup adgrp in dtSettingsXML.Target.ADSettings.ADGroups ?? new DASHADGroup[0])
             {
                 if (ValidADGroup(adgrp, ref dictRoles, ref lstFoundRole))
                 {
@@ -231,9 +231,10 @@ namespace DASHConfig
             int nADGroupCount = 0;
 
             dtSettingsWMI.Target.ADSettings = new ActiveDirectorySettings();
-            dtSettingsWMI.Target.ADSettings.ADGroups = new DASHADGroup[ads.ADGroups.Length];
+            DASHADGroup[] adGroups = ads.ADGroups ?? new DASHADGroup[0];
+            dtSettingsWMI.Target.ADSettings.ADGroups = new DASHADGroup[adGroups.Length];
 
-            foreach (DASHADGroup grp in ads.ADGroups)
+            foreach (DASHADGroup grp in adGroups)
             {
                 if (ValidADGroup(grp, ref dictRoles, ref lstFoundRoles))
                 {

@@ -504,7 +504,7 @@ namespace DASHConfig
 			ManagementObject accountService = GetSingleInstance("CIM_AccountManagementService");
 			ManagementObject computer = GetSingleInstance("CIM_ComputerSystem");
 			ManagementObject authService = GetSingleInstance("CIM_RoleBasedAuthorizationService");
-			int constidentityInfoInstance = 0;
+			int identityInstance = 0;
 			string traceMsg = null;
 			// Setup the method parameters
 			if (accountService != null && computer != null && authService != null)
@@ -512,7 +512,7 @@ namespace DASHConfig
 				#region Adding all valid user's to the target
 				foreach (DASHUser user in Users)
 				{
-					if (constidentityInfoInstance >= 10)
+					if (identityInstance >= 10)
 					{
 						// Can only handle a max of 10 users in the OEMPrivilege list
 						Utility.Trace("Too many users defined in the XML configuration file, only ten users can be defined.");
@@ -566,7 +566,7 @@ namespace DASHConfig
 						break;
 					}
 
-					constidentityInfoInstance++;
+					identityInstance++;
 					// This block is to assign roles for the particular user
 					string[] arrOfRolePath = new string[user.Roles.Length];
 					int j = 0;
@@ -584,7 +584,7 @@ namespace DASHConfig
 						Array.Resize(ref arrOfRolePath, j);
 						traceMsg = string.Format("Assigning Role(s) to the CIM_Account for UserID: {0}", user.USERID);
 						Utility.Trace(traceMsg);
-						string identityName = string.Format("Identity:{0}", constidentityInfoInstance);
+						string identityName = string.Format("Identity:{0}", identityInstance);
 						String strWhereClause = " WHERE InstanceID=\"" + identityName + "\"";
 						ManagementObject mi = null;
 						mi = this.GetSingleInstance("CIM_Identity",
@@ -624,7 +624,7 @@ namespace DASHConfig
 					}
 
 					// This block is to enable/disable the user account
-					string identinfo = string.Format("User:{0}", constidentityInfoInstance);
+					string identinfo = string.Format("User:{0}", identityInstance);
 					ManagementObject accountMi = null;
 					String strWhereCl = " WHERE Name=\"" + identinfo + "\"";
 					accountMi = this.GetSingleInstance("CIM_Account",

@@ -108,51 +108,51 @@ namespace DASHConfig
                 return -1;
             }
 
-            bool isXmlSubAuthority = true;
+            bool hasPaddedSubAuthority = true;
 
-            string strShort = strXmlSid, strLong = strWmiSid;
+            string strLong = strXmlSid, strShort = strWmiSid;
 
             if (strWmiSid.Length == strXmlSid.Length)
             {
-                isXmlSubAuthority = false;
+                hasPaddedSubAuthority = false;
             }
             else if (strWmiSid.Length > strXmlSid.Length)
             {
-                strShort = strWmiSid;
-                strLong = strXmlSid;
+                strLong = strWmiSid;
+                strShort = strXmlSid;
             }
             else
             {
-                strShort = strXmlSid;
-                strLong = strWmiSid;
+                strLong = strXmlSid;
+                strShort = strWmiSid;
             }
 
             // Cycle through each char
             int index = 0;
-            bool isPostProcessInvoked = false;
+            bool isSkippingLeadingZeros = false;
 
-            for (int i = 0; i < strShort.Length; i++)
+            for (int i = 0; i < strLong.Length; i++)
             {
-                if (isXmlSubAuthority)
+                if (hasPaddedSubAuthority)
                 {
-                    if (isPostProcessInvoked && strShort[i] == '0')
+                    if (isSkippingLeadingZeros && strLong[i] == '0')
                     {
                         continue;
                     }
                     else
                     {
-                        isPostProcessInvoked = false;
+                        isSkippingLeadingZeros = false;
                     }
                 }
 
-                if (index >= strLong.Length || strShort[i] != strLong[index++])
+                if (index >= strShort.Length || strLong[i] != strShort[index++])
                 {
                     return -1;
                 }
 
-                if (isXmlSubAuthority && strShort[i] == '-')
+                if (hasPaddedSubAuthority && strLong[i] == '-')
                 {
-                    isPostProcessInvoked = true;
+                    isSkippingLeadingZeros = true;
                 }
             }
 

@@ -74,7 +74,6 @@ namespace DASHConfig
 							}
 						}
 					}
-					ms = null;
 				}
 				return false;
 			}
@@ -586,9 +585,8 @@ namespace DASHConfig
 						Utility.Trace(traceMsg);
 						string identityName = string.Format("Identity:{0}", identityInstance);
 						String strWhereClause = " WHERE InstanceID=\"" + identityName + "\"";
-						ManagementObject mi = null;
-						mi = this.GetSingleInstance("CIM_Identity",
-						                            strWhereClause);
+						ManagementObject mi = this.GetSingleInstance("CIM_Identity",
+						                                             strWhereClause);
 						if (mi != null)
 						{
 							// This block is to assign roles to user
@@ -625,10 +623,9 @@ namespace DASHConfig
 
 					// This block is to enable/disable the user account
 					string identinfo = string.Format("User:{0}", identityInstance);
-					ManagementObject accountMi = null;
 					String strWhereCl = " WHERE Name=\"" + identinfo + "\"";
-					accountMi = this.GetSingleInstance("CIM_Account",
-					                            strWhereCl);
+					ManagementObject accountMi = this.GetSingleInstance("CIM_Account",
+					                                                    strWhereCl);
 					if (accountMi != null)
 					{
 						ManagementBaseObject requestStateChangeMethodParams = accountMi.GetMethodParameters("RequestStateChange");

@@ -1043,8 +1043,7 @@ namespace DASHConfig
             StringBuilder buf = new StringBuilder();
             int nLength = strPassWord.Length;
             buf.AppendFormat("0x{0:x8}", (nLength+4));
-            string tmp = strPassWord;
-            foreach(Char b in tmp)
+            foreach(Char b in strPassWord)
 		    {
                 // Since the intent is to place only extended ascii characters in the LEBS only
                 // characters less than or equal to 255 are considered.

@@ -93,7 +93,7 @@ namespace DASHConfig
                 }
             }
 
-            return nCompareResult = 0;
+            return 0;
         }
 
         public int CompareObjectSID(string strWmiSid, string strXmlSid)
